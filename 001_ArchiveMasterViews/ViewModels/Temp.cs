@@ -1,0 +1,3 @@
+namespace ArchiveMaster.ViewModels;
+public class EncryptorPanelViewModel {}
+public class PhotoSlimmingPanelViewModel {}

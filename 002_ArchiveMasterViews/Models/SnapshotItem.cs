@@ -1,0 +1,2 @@
+namespace ArchiveMaster.Models;
+public class SnapshotItem {}

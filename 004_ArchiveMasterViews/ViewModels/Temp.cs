@@ -1,0 +1,2 @@
+namespace ArchiveMaster.ViewModels;
+public class DiscArchiveViewModel {}
