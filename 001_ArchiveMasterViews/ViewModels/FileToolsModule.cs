@@ -10,5 +10,10 @@ public static class FileToolsModule
     public static ModuleInfo Info { get; } = new("文件工具",
     [
         new("孪生文件清理", typeof(TwinFileCleanerPanel), typeof(TwinFileCleanerPanelViewModel)),
+        new("批量命令行", typeof(BatchCommandLinePanel), typeof(BatchCommandLinePanelViewModel)),
+        new("目录结构克隆", typeof(DirStructureClonePanel), typeof(DirStructureClonePanelViewModel)),
+        new("重复文件清理", typeof(DuplicateFileCleanupPanel), typeof(DuplicateFileCleanupPanelViewModel)),
+        new("照片按时间分类", typeof(TimeClassifyPanel), typeof(TimeClassifyPanelViewModel)),
+        new("修复修改时间", typeof(RepairModifiedTimePanel), typeof(RepairModifiedTimePanelViewModel)),
     ]);
 }

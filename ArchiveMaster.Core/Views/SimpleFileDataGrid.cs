@@ -10,6 +10,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 
 namespace ArchiveMaster.Views;
@@ -76,11 +77,11 @@ public class SimpleFileDataGrid : DataGrid
                 HorizontalAlignment = HorizontalAlignment.Center,
                 [!ToggleButton.IsCheckedProperty] = new Binding("IsChecked"),
             })),
-            (ColumnStatusIndex, () => Text("状态", new Binding("Status") { Converter = new DescriptionConverter() })),
+            (ColumnStatusIndex, () => Text("状态", "Status", new DescriptionConverter())),
             (ColumnNameIndex, CreateNameColumn),
-            (ColumnPathIndex, () => Text(ColumnPathHeader, new Binding("RelativePath"))),
+            (ColumnPathIndex, () => Text(ColumnPathHeader, "RelativePath")),
             (ColumnLengthIndex, CreateLengthColumn),
-            (ColumnTimeIndex, () => Text("修改时间", new Binding("Time") { Converter = new DateTimeConverter() })),
+            (ColumnTimeIndex, () => Text("修改时间", "Time", new DateTimeConverter())),
         ];
         columns.AddRange(builtIns.Where(b => b.Index != -1).Select(b => (b.Index, 0, b.Create())));
         Columns.Clear();
@@ -111,13 +112,19 @@ public class SimpleFileDataGrid : DataGrid
         border.Child = new DockPanel { Children = { footer, grid } };
     }
 
-    protected virtual DataGridColumn CreateNameColumn() => Text(ColumnNameHeader, new Binding("Name"));
+    protected virtual DataGridColumn CreateNameColumn() => Text(ColumnNameHeader, "Name");
 
     protected virtual DataGridColumn CreateLengthColumn() =>
-        Text("大小", new Binding("Length") { Converter = new FileLength2StringConverter() });
+        Text("大小", "Length", new FileLength2StringConverter());
 
-    protected static DataGridColumn Text(string header, IBinding binding) =>
-        new DataGridTextColumn { Header = header, Binding = binding, IsReadOnly = true };
+    /// <summary>A read-only text column; its binding is one-way, as the grid would make it two-way.</summary>
+    protected static DataGridColumn Text(string header, string path, IValueConverter converter = null) =>
+        new DataGridTextColumn
+        {
+            Header = header,
+            Binding = new Binding(path, BindingMode.OneWay) { Converter = converter },
+            IsReadOnly = true,
+        };
 
     protected static DataGridColumn Template(string sortPath, string header, Func<Control> build) =>
         new DataGridTemplateColumn

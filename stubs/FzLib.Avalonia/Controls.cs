@@ -89,7 +89,7 @@ public class WrapFormItemGroup : WrapPanel
 {
     public WrapFormItemGroup()
     {
-        Styles.Add(new Style(x => x.Child())
+        Styles.Add(new Style(x => x.OfType<WrapFormItemGroup>().Child())
         {
             Setters = { new Setter(MarginProperty, new Thickness(0, 0, 16, 4)) }
         });
