@@ -15,5 +15,8 @@ public static class FileToolsModule
         new("重复文件清理", typeof(DuplicateFileCleanupPanel), typeof(DuplicateFileCleanupPanelViewModel)),
         new("照片按时间分类", typeof(TimeClassifyPanel), typeof(TimeClassifyPanelViewModel)),
         new("修复修改时间", typeof(RepairModifiedTimePanel), typeof(RepairModifiedTimePanelViewModel)),
+        new("加密解密", typeof(EncryptorPanel), typeof(EncryptorPanelViewModel)),
+        new("照片瘦身", typeof(PhotoSlimmingPanel), typeof(PhotoSlimmingPanelViewModel)),
+        new("批量重命名", typeof(RenamePanel), typeof(RenamePanelViewModel)),
     ]);
 }

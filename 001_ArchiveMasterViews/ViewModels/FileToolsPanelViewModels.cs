@@ -52,3 +52,39 @@ public partial class TwinFileCleanerPanelViewModel : TwoStepViewModelBase<TwinFi
 
     protected override void OnReset() => DeletingJpgFiles = null;
 }
+
+public partial class PhotoSlimmingPanelViewModel : TwoStepViewModelBase<PhotoSlimmingService, PhotoSlimmingConfig>
+{
+    [ObservableProperty] public partial SlimmingFilesInfo CopyFiles { get; set; }
+    [ObservableProperty] public partial SlimmingFilesInfo CompressFiles { get; set; }
+    [ObservableProperty] public partial SlimmingFilesInfo DeleteFiles { get; set; }
+    [ObservableProperty] public partial List<string> ErrorMessages { get; set; }
+
+    protected override void OnInitialized() =>
+        (CopyFiles, CompressFiles, DeleteFiles) = (Service.CopyFiles, Service.CompressFiles, Service.DeleteFiles);
+
+    protected override void OnExecuted() => ErrorMessages = Service.ErrorMessages.ToList();
+
+    protected override void OnReset() => (CopyFiles, CompressFiles, DeleteFiles, ErrorMessages) = (null, null, null, null);
+}
+
+public partial class RenamePanelViewModel : TwoStepViewModelBase<RenameService, RenameConfig>
+{
+    private List<RenameFileInfo> allFiles;
+
+    [ObservableProperty] public partial List<RenameFileInfo> Files { get; set; }
+    [ObservableProperty] public partial bool ShowMatchedOnly { get; set; }
+    [ObservableProperty] public partial int TotalCount { get; set; }
+    [ObservableProperty] public partial int MatchedCount { get; set; }
+
+    partial void OnShowMatchedOnlyChanged(bool value) => Files = value ? allFiles?.Where(f => f.IsMatched).ToList() : allFiles;
+
+    protected override void OnInitialized()
+    {
+        allFiles = Service.Files;
+        (TotalCount, MatchedCount) = (allFiles.Count, allFiles.Count(f => f.IsMatched));
+        OnShowMatchedOnlyChanged(ShowMatchedOnly);
+    }
+
+    protected override void OnReset() => (allFiles, Files, TotalCount, MatchedCount) = (null, null, 0, 0);
+}

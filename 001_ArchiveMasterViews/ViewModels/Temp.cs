@@ -1,3 +1,0 @@
-namespace ArchiveMaster.ViewModels;
-public class EncryptorPanelViewModel {}
-public class PhotoSlimmingPanelViewModel {}
