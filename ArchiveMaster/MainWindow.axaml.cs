@@ -20,11 +20,16 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         tree.ItemsSource = Modules;
+        foreach (var module in Modules)
+        {
+            module.Startup?.Invoke();
+        }
     }
 
     public static IReadOnlyList<ModuleInfo> Modules { get; } =
     [
         FileToolsModule.Info,
+        BackupToolsModule.Info,
     ];
 
     /// <summary>Shows the panel, made with its view model the first time.</summary>

@@ -2,6 +2,7 @@
  * The shared machinery: two-step rules, the file filter, and the file grid's built-in columns.
  */
 using ArchiveMaster.Configs;
+using ArchiveMaster.Models;
 using ArchiveMaster.Utilities;
 using ArchiveMaster.ViewModels;
 using ArchiveMaster.Views;
@@ -62,5 +63,22 @@ public class CoreTests
         new Window { Content = grid }.Show();
 
         Assert.Equal(new object[] { "", "状态", "路径", "A", "B", "文件名" }, grid.Columns.Select(c => c.Header));
+    }
+
+    [AvaloniaFact]
+    public void TreeGridSearchExpandsParents()
+    {
+        var root = new SimpleDirInfo();
+        var target = new SimpleFileInfo { Name = "target.txt", RelativePath = "x/y/target.txt" };
+        root.AddFile(target);
+        root.AddFile(new SimpleFileInfo { Name = "other.txt", RelativePath = "z.txt" });
+        var grid = new TreeFileDataGrid { RootDepth = 0, ItemsSource = root.Subs };
+        new Window { Content = grid }.Show();
+        Assert.Equal(2, grid.ItemsSource.Cast<object>().Count());
+
+        grid.SearchText = "TARG";
+        grid.Search();
+        Assert.Same(target, grid.SelectedItem);
+        Assert.Equal(["x", "y", "target.txt", "other.txt"], grid.ItemsSource.Cast<SimpleFileInfo>().Select(f => f.Name));
     }
 }

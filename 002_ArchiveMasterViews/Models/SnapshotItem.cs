@@ -1,2 +1,0 @@
-namespace ArchiveMaster.Models;
-public class SnapshotItem {}
