@@ -30,6 +30,7 @@ public partial class MainWindow : Window
     [
         FileToolsModule.Info,
         BackupToolsModule.Info,
+        OfflineSyncModule.Info,
     ];
 
     /// <summary>Shows the panel, made with its view model the first time.</summary>

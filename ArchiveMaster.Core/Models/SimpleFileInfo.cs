@@ -2,6 +2,7 @@
  * File and directory rows shown by the file grids; module models derive from them.
  */
 using System.ComponentModel;
+using System.Text.Json.Serialization;
 using ArchiveMaster.Enums;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -31,9 +32,9 @@ public partial class SimpleFileInfo : ObservableObject
     [ObservableProperty] public partial long Length { get; set; }
     [ObservableProperty] public partial DateTime Time { get; set; }
     [ObservableProperty] public partial bool IsDir { get; set; }
-    [ObservableProperty] public partial bool IsChecked { get; set; }
-    [ObservableProperty] public partial ProcessStatus Status { get; set; }
-    [ObservableProperty] public partial string Message { get; set; }
+    [JsonIgnore] [ObservableProperty] public partial bool IsChecked { get; set; }
+    [JsonIgnore] [ObservableProperty] public partial ProcessStatus Status { get; set; }
+    [JsonIgnore] [ObservableProperty] public partial string Message { get; set; }
 
     public void Complete(string message = null)
     {
