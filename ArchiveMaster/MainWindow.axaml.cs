@@ -31,6 +31,7 @@ public partial class MainWindow : Window
         FileToolsModule.Info,
         BackupToolsModule.Info,
         OfflineSyncModule.Info,
+        DiscArchiveModule.Info,
     ];
 
     /// <summary>Shows the panel, made with its view model the first time.</summary>

@@ -1,2 +1,0 @@
-namespace ArchiveMaster.ViewModels;
-public class DiscArchiveViewModel {}
