@@ -38,6 +38,8 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
 {
     private CancellationTokenSource cancellation;
 
+    public BackupManageCenterPanelViewModel() => LoadTasks();
+
     public BackupConfig Config { get; } = AppConfig.Get<BackupConfig>();
 
     public IList<BackupTask> Tasks => Config.Tasks;
