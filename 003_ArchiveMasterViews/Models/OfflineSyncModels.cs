@@ -18,6 +18,14 @@ public record OffsiteSnapshotDir(string Dir, List<SimpleFileInfo> Files);
 /// <summary>A difference; RelativePath is under OffsiteDir, and it is also a row of the patch manifest.</summary>
 public partial class SyncFileInfo : SimpleFileInfo
 {
+    public SyncFileInfo()
+    {
+    }
+
+    public SyncFileInfo(FileInfo file, string topDir) : base(file, topDir)
+    {
+    }
+
     [ObservableProperty] public partial string OffsiteDir { get; set; }
     [ObservableProperty] public partial string TempName { get; set; }
     [ObservableProperty] public partial string OldRelativePath { get; set; }

@@ -65,9 +65,7 @@ public class Step2Service(OfflineSyncStep2Config config) : TwoStepServiceBase<Of
             var added = new List<SyncFileInfo>();
             foreach (var file in FileHelper.EnumerateFiles(pair.LocalDir, Config.Filter))
             {
-                var row = new SyncFileInfo { OffsiteDir = pair.OffsiteDir };
-                (row.Name, row.Path, row.RelativePath, row.Length, row.Time) =
-                    (file.Name, file.FullName, Path.GetRelativePath(pair.LocalDir, file.FullName), file.Length, file.LastWriteTime);
+                var row = new SyncFileInfo(file, pair.LocalDir) { OffsiteDir = pair.OffsiteDir };
                 if (!offsite.Remove(row.RelativePath, out var old))
                 {
                     row.UpdateType = FileUpdateType.Add;

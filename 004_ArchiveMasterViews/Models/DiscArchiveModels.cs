@@ -8,6 +8,14 @@ namespace ArchiveMaster.Models;
 /// <summary>A file on a disc: DiscName in DiscDir, Path and RelativePath its original relative path.</summary>
 public class DiscFile : SimpleFileInfo
 {
+    public DiscFile()
+    {
+    }
+
+    public DiscFile(FileInfo file, string topDir) : base(file, topDir)
+    {
+    }
+
     public string DiscName { get; set; }
     public string DiscDir { get; set; }
     public string Hash { get; set; }

@@ -26,9 +26,7 @@ public class PackingService(PackingConfig config) : TwoStepServiceBase<PackingCo
         foreach (var file in FileHelper.EnumerateFiles(Config.SourceDir, Config.Filter)
                      .Where(f => f.LastWriteTime >= Config.EarliestTime).OrderBy(f => f.LastWriteTime))
         {
-            var row = new DiscFile();
-            (row.Name, row.Path, row.RelativePath, row.Length, row.Time) =
-                (file.Name, file.FullName, Path.GetRelativePath(Config.SourceDir, file.FullName), file.Length, file.LastWriteTime);
+            var row = new DiscFile(file, Config.SourceDir);
             if (file.Length > size)
             {
                 oversize.Files.Add(row);
