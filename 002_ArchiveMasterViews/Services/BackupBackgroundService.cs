@@ -34,7 +34,7 @@ public static class BackupBackgroundService
         Restart(config);
     }
 
-    private static void Restart(BackupConfig config)
+    public static void Restart(BackupConfig config)
     {
         lock (running)
         {

@@ -31,7 +31,11 @@ public partial class BackupTasksPanelViewModel : ObservableObject
     private void DeleteSelectedTask() => Tasks.Remove(SelectedTask);
 
     [RelayCommand]
-    private void Save() => AppConfig.Save();
+    private void Save()
+    {
+        AppConfig.Save();
+        BackupBackgroundService.Restart(Config);
+    }
 }
 
 public partial class BackupManageCenterPanelViewModel : ObservableObject
@@ -106,10 +110,9 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
     private Task OrganizeFilesAsync() => RunAsync(_ => Service.OrganizeFiles());
 
     [RelayCommand]
-    private async Task SaveAsAsync(BackupFile file)
+    private async Task SaveAsAsync(SimpleFileInfo row)
     {
-        var path = await WeakReferenceMessenger.Default.Send(new SaveFilePickerMessage("另存为", file.Name));
-        if (path == null)
+        if (row is not BackupFile file || await WeakReferenceMessenger.Default.Send(new SaveFilePickerMessage("另存为", file.Name)) is not { } path)
         {
             return;
         }

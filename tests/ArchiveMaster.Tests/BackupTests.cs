@@ -7,7 +7,10 @@ using ArchiveMaster.Enums;
 using ArchiveMaster.Models;
 using ArchiveMaster.Services;
 using ArchiveMaster.ViewModels;
+using ArchiveMaster.Views;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Messaging;
 using FzLib.Avalonia.Messages;
 using static ArchiveMaster.Tests.TestSetup;
@@ -59,9 +62,13 @@ public class BackupTests
         Assert.Equal(["b.txt"], vm.DeletedFiles.Select(f => f.Name));
         Assert.Equal(["a.txt", "d.txt", "sub"], vm.TreeFiles.Select(f => f.Name).Order());
         Assert.Contains("新增1个文件，修改1个文件，删除1个文件", vm.Logs[^1].Message);
+        var logs = new BackupLogsPanel { DataContext = vm };
+        new Window { Content = logs }.Show();
+        Assert.Contains(logs.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == vm.Logs[0].Time.ToString("yyyy-MM-dd HH:mm:ss"));
 
         vm.SelectedSnapshot = vm.Snapshots[1];
         Assert.Equal(["a.txt", "b.txt", "sub"], vm.TreeFiles.Select(f => f.Name).Order());
+        await vm.SaveAsCommand.ExecuteAsync(vm.TreeFiles.Single(f => f.IsDir));
         vm.SelectedFile = (BackupFile)vm.TreeFiles.First(f => f.Name == "a.txt");
         Assert.Equal(2, vm.FileHistory.Count);
         var savedAs = Path.Combine(NewDir(), "old.txt");
@@ -117,8 +124,9 @@ public class BackupTests
     public async Task WatchedChangeTriggersBackup()
     {
         var (vm, task) = NewTask();
-        task.ByWatching = true;
         vm.Config.EnableBackgroundBackup = true;
+        task.ByWatching = true;
+        Open<BackupTasksPanelViewModel>().ViewModel.SaveCommand.Execute(null);
         Write(task.SourceDir, "new.txt", "n");
         var service = new BackupService(task);
         for (int i = 0; i < 100 && task.ValidSnapshotCount == 0; i++)

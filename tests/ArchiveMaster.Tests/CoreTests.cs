@@ -8,6 +8,7 @@ using ArchiveMaster.ViewModels;
 using ArchiveMaster.Views;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using static ArchiveMaster.Tests.TestSetup;
 
 namespace ArchiveMaster.Tests;
@@ -72,13 +73,14 @@ public class CoreTests
         var target = new SimpleFileInfo { Name = "target.txt", RelativePath = "x/y/target.txt" };
         root.AddFile(target);
         root.AddFile(new SimpleFileInfo { Name = "other.txt", RelativePath = "z.txt" });
-        var grid = new TreeFileDataGrid { RootDepth = 0, ItemsSource = root.Subs };
+        var grid = new TreeFileDataGrid { ItemsSource = root.Subs };
         new Window { Content = grid }.Show();
-        Assert.Equal(2, grid.ItemsSource.Cast<object>().Count());
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(["x", "y", "other.txt"], grid.CollectionView.Cast<SimpleFileInfo>().Select(f => f.Name));
 
         grid.SearchText = "TARG";
         grid.Search();
         Assert.Same(target, grid.SelectedItem);
-        Assert.Equal(["x", "y", "target.txt", "other.txt"], grid.ItemsSource.Cast<SimpleFileInfo>().Select(f => f.Name));
+        Assert.Equal(["x", "y", "target.txt", "other.txt"], grid.CollectionView.Cast<SimpleFileInfo>().Select(f => f.Name));
     }
 }
