@@ -20,10 +20,13 @@ public class Step1Service(OfflineSyncStep1Config config) : TwoStepServiceBase<Of
             throw new ArgumentException("未设置保存位置或备份目录");
         }
 
+        // Step 3 runs on this side with its own config and keeps deleted files in this folder of each synced folder.
+        var deleteDir = AppConfig.Get<OfflineSyncStep3Config>().DeleteDir + Path.DirectorySeparatorChar;
         var dirs = Config.SyncDirs.Select(dir =>
         {
             FileHelper.CheckDir(dir, "备份目录");
-            return new OffsiteSnapshotDir(dir, FileHelper.EnumerateFiles(dir).Select(f => new SimpleFileInfo(f, dir)).ToList());
+            return new OffsiteSnapshotDir(dir, FileHelper.EnumerateFiles(dir).Select(f => new SimpleFileInfo(f, dir))
+                .Where(f => !f.RelativePath.StartsWith(deleteDir)).ToList());
         }).ToList();
         File.WriteAllText(Config.OutputFile, JsonSerializer.Serialize(dirs));
         return Task.CompletedTask;
@@ -61,7 +64,7 @@ public class Step2Service(OfflineSyncStep2Config config) : TwoStepServiceBase<Of
         foreach (var pair in Config.MatchingDirs.Where(p => !string.IsNullOrWhiteSpace(p.LocalDir)))
         {
             FileHelper.CheckDir(pair.LocalDir, "本地目录");
-            var offsite = snapshot[pair.OffsiteDir].Files.ToDictionary(f => f.RelativePath);
+            var offsite = snapshot[pair.OffsiteDir].Files.Where(f => Config.Filter.IsMatched(f.RelativePath)).ToDictionary(f => f.RelativePath);
             var added = new List<SyncFileInfo>();
             foreach (var file in FileHelper.EnumerateFiles(pair.LocalDir, Config.Filter))
             {

@@ -40,10 +40,11 @@ public partial class Step1ViewModel() : TwoStepViewModelBase<Step1Service, Offli
     }
 }
 
-public partial class Step2ViewModel : TwoStepViewModelBase<Step2Service, OfflineSyncStep2Config>
+/// <summary>Steps 2 and 3: the sync file list and the counts under it.</summary>
+public abstract partial class SyncFilesViewModelBase<TService, TConfig> : TwoStepViewModelBase<TService, TConfig>
+    where TService : TwoStepServiceBase<TConfig>
+    where TConfig : class, new()
 {
-    public ExportMode[] ExportModes { get; } = Enum.GetValues<ExportMode>();
-
     [ObservableProperty] public partial List<SyncFileInfo> Files { get; set; }
     [ObservableProperty] public partial int AddedFileCount { get; set; }
     [ObservableProperty] public partial long AddedFileLength { get; set; }
@@ -51,6 +52,24 @@ public partial class Step2ViewModel : TwoStepViewModelBase<Step2Service, Offline
     [ObservableProperty] public partial long ModifiedFileLength { get; set; }
     [ObservableProperty] public partial int MovedFileCount { get; set; }
     [ObservableProperty] public partial int DeletedFileCount { get; set; }
+
+    protected void ShowFiles(List<SyncFileInfo> files)
+    {
+        Files = files;
+        var added = Files.Where(f => f.UpdateType == FileUpdateType.Add).ToList();
+        var modified = Files.Where(f => f.UpdateType == FileUpdateType.Modify).ToList();
+        (AddedFileCount, AddedFileLength) = (added.Count, added.Sum(f => f.Length));
+        (ModifiedFileCount, ModifiedFileLength) = (modified.Count, modified.Sum(f => f.Length));
+        MovedFileCount = Files.Count(f => f.UpdateType == FileUpdateType.Move);
+        DeletedFileCount = Files.Count(f => f.UpdateType == FileUpdateType.Delete);
+    }
+
+    protected override void OnReset() => Files = null;
+}
+
+public partial class Step2ViewModel : SyncFilesViewModelBase<Step2Service, OfflineSyncStep2Config>
+{
+    public ExportMode[] ExportModes { get; } = Enum.GetValues<ExportMode>();
 
     [RelayCommand]
     private async Task BrowseLocalDirAsync()
@@ -76,27 +95,12 @@ public partial class Step2ViewModel : TwoStepViewModelBase<Step2Service, Offline
         }
     }
 
-    protected override void OnInitialized()
-    {
-        Files = Service.Files;
-        var added = Files.Where(f => f.UpdateType == FileUpdateType.Add).ToList();
-        var modified = Files.Where(f => f.UpdateType == FileUpdateType.Modify).ToList();
-        (AddedFileCount, AddedFileLength) = (added.Count, added.Sum(f => f.Length));
-        (ModifiedFileCount, ModifiedFileLength) = (modified.Count, modified.Sum(f => f.Length));
-        MovedFileCount = Files.Count(f => f.UpdateType == FileUpdateType.Move);
-        DeletedFileCount = Files.Count(f => f.UpdateType == FileUpdateType.Delete);
-    }
-
-    protected override void OnReset() => Files = null;
+    protected override void OnInitialized() => ShowFiles(Service.Files);
 }
 
-public partial class Step3ViewModel : TwoStepViewModelBase<Step3Service, OfflineSyncStep3Config>
+public partial class Step3ViewModel : SyncFilesViewModelBase<Step3Service, OfflineSyncStep3Config>
 {
     public DeleteMode[] DeleteModes { get; } = Enum.GetValues<DeleteMode>();
 
-    [ObservableProperty] public partial List<SyncFileInfo> Files { get; set; }
-
-    protected override void OnInitialized() => Files = Service.Files;
-
-    protected override void OnReset() => Files = null;
+    protected override void OnInitialized() => ShowFiles(Service.Files);
 }

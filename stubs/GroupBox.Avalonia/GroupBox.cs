@@ -18,7 +18,6 @@ public class GroupBox : HeaderedContentControl
 {
     public GroupBox()
     {
-        Margin = new Thickness(0, 4);
         Template = new FuncControlTemplate<GroupBox>((box, _) =>
         {
             var panel = new DockPanel();

@@ -4,7 +4,9 @@
 using ArchiveMaster.Configs;
 using ArchiveMaster.Enums;
 using ArchiveMaster.ViewModels;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using static ArchiveMaster.Tests.TestSetup;
 
 namespace ArchiveMaster.Tests;
@@ -23,11 +25,16 @@ public class OfflineSyncTests
         await step1.ExecuteCommand.ExecuteAsync(null);
         Assert.Equal("完成", step1.Message);
 
-        var (_, step2) = Open<Step2ViewModel>();
-        (step2.Config.OffsiteSnapshot, step2.Config.LocalDir, step2.Config.Filter) = (step1.Config.OutputFile, localRoot, new FileFilterConfig());
+        var (panel, step2) = Open<Step2ViewModel>();
+        (step2.Config.OffsiteSnapshot, step2.Config.LocalDir, step2.Config.Filter) = (step1.Config.OutputFile, localRoot, new FileFilterConfig { ExcludeFiles = "*.tmp" });
         (step2.Config.MaxTimeToleranceSecond, step2.Config.CheckMoveIgnoreFileName) = (tolerance, ignoreName);
         step2.MatchDirsCommand.Execute(null);
         await step2.InitializeCommand.ExecuteAsync(null);
+        var matching = panel.GetVisualDescendants().OfType<HeaderedContentControl>().Single();
+        panel.UpdateLayout();
+        var height = matching.Bounds.Height;
+        panel.UpdateLayout();
+        Assert.Equal(height, matching.Bounds.Height);
         return step2;
     }
 
@@ -42,6 +49,7 @@ public class OfflineSyncTests
         foreach (var root in new[] { offsite, local })
         {
             Write(root, "keep.txt", "k", T);
+            Write(root, "skip.tmp", "t", T);
         }
 
         Write(offsite, "mod.txt", "old", T);
@@ -62,6 +70,7 @@ public class OfflineSyncTests
         var (_, step3) = Open<Step3ViewModel>();
         (step3.Config.PatchDir, step3.Config.DeleteMode, step3.Config.DeleteDir) = (step2.Config.PatchDir, DeleteMode.MoveToDeletedFolder, "trash");
         await step3.InitializeCommand.ExecuteAsync(null);
+        Assert.Equal((1, 1, 1, 1), (step3.AddedFileCount, step3.ModifiedFileCount, step3.MovedFileCount, step3.DeletedFileCount));
         await step3.ExecuteCommand.ExecuteAsync(null);
         Assert.Equal(Files(local), Files(offsite).Where(f => !f.StartsWith("trash/")));
         foreach (var file in Files(local))
@@ -72,6 +81,7 @@ public class OfflineSyncTests
 
         Assert.Equal(["trash/del.txt", "trash/mod.txt"], Files(offsite).Where(f => f.StartsWith("trash/")));
         Assert.Equal("old", File.ReadAllText(Path.Combine(offsite, "trash/mod.txt")));
+        Assert.Empty(Changes(await AnalyzeAsync(offsite, localRoot)));
     }
 
     [AvaloniaFact]
