@@ -110,7 +110,8 @@ public class PhotoSlimmingService(PhotoSlimmingConfig config) : TwoStepServiceBa
     /// <summary>Scales down (never up) so the long side is at most MaxLongSize and the short side at most MaxShortSize.</summary>
     private void Compress(string source, string target)
     {
-        using var bitmap = SKBitmap.Decode(source) ?? throw new InvalidDataException("无法解码图像");
+        using var codec = SKCodec.Create(source) ?? throw new InvalidDataException("无法解码图像");
+        using var bitmap = Upright(SKBitmap.Decode(codec) ?? throw new InvalidDataException("无法解码图像"), codec.EncodedOrigin);
         double scale = Math.Min(1, Math.Min(
             (double)Config.MaxLongSize / Math.Max(bitmap.Width, bitmap.Height),
             (double)Config.MaxShortSize / Math.Min(bitmap.Width, bitmap.Height)));
@@ -126,5 +127,33 @@ public class PhotoSlimmingService(PhotoSlimmingConfig config) : TwoStepServiceBa
         using var image = SKImage.FromBitmap(resized);
         using var data = image.Encode(format, Config.Quality);
         File.WriteAllBytes(target, data.ToArray());
+    }
+
+    /// <summary>Turns a decoded photo by its EXIF orientation (the 90°, 180° and 270° cases), as viewers show it.</summary>
+    private static SKBitmap Upright(SKBitmap bitmap, SKEncodedOrigin origin)
+    {
+        float degrees = origin switch
+        {
+            SKEncodedOrigin.RightTop => 90,
+            SKEncodedOrigin.BottomRight => 180,
+            SKEncodedOrigin.LeftBottom => 270,
+            _ => 0,
+        };
+        if (degrees == 0)
+        {
+            return bitmap;
+        }
+
+        bool swap = degrees != 180;
+        var turned = new SKBitmap(swap ? bitmap.Height : bitmap.Width, swap ? bitmap.Width : bitmap.Height);
+        using (var canvas = new SKCanvas(turned))
+        {
+            canvas.Translate(turned.Width / 2f, turned.Height / 2f);
+            canvas.RotateDegrees(degrees);
+            canvas.DrawBitmap(bitmap, -bitmap.Width / 2f, -bitmap.Height / 2f);
+        }
+
+        bitmap.Dispose();
+        return turned;
     }
 }

@@ -48,7 +48,7 @@ public class RepairModifiedTimeService(RepairModifiedTimeConfig config) : TwoSte
                 ? time
                 : null;
         }
-        catch (ImageProcessingException)
+        catch (Exception ex) when (ex is ImageProcessingException or IOException)
         {
             return null;
         }

@@ -37,7 +37,7 @@ public class PackingService(PackingConfig config) : TwoStepServiceBase<PackingCo
             {
                 if (Packages.Count == Config.MaxDiscCount)
                 {
-                    continue;
+                    break;
                 }
 
                 Packages.Add(new DiscFilePackage { Index = Packages.Count + 1 });
@@ -65,10 +65,10 @@ public class PackingService(PackingConfig config) : TwoStepServiceBase<PackingCo
         {
             var dir = Directory.CreateDirectory(Path.Combine(Config.TargetDir,
                 $"{package.Index} {package.EarliestTime:yyyyMMdd}-{package.LatestTime:yyyyMMdd}")).FullName;
+            File.Create(Path.Combine(dir, FileListName)).Dispose();
             ForEach(package.Files, file =>
             {
                 var target = FileHelper.GetUniqueFileName(Path.Combine(dir, file.Name));
-                file.DiscName = Path.GetFileName(target);
                 file.Hash = FileHelper.GetSha1(file.Path);
                 if (Config.PackingType == PackingType.HardLink)
                 {
@@ -78,6 +78,8 @@ public class PackingService(PackingConfig config) : TwoStepServiceBase<PackingCo
                 {
                     File.Copy(file.Path, target);
                 }
+
+                file.DiscName = Path.GetFileName(target);
             }, token);
             File.WriteAllText(Path.Combine(dir, FileListName), JsonSerializer.Serialize(package.Files.Where(f => f.DiscName != null)
                 .Select(f => new { f.DiscName, f.RelativePath, f.Length, f.Time, f.Hash })));

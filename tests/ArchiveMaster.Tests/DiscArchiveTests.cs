@@ -13,7 +13,7 @@ public class DiscArchiveTests
 {
     private static readonly DateTime Day1 = new(2024, 5, 1, 9, 0, 0), Day2 = new(2024, 5, 2, 9, 0, 0);
 
-    /// <summary>Five files of 300 KB over two days and one of 1.5 MB, for 1 MB discs.</summary>
+    /// <summary>Five files of 300 KB over two days, one of 1.5 MB and a small filelist.json last, for 1 MB discs.</summary>
     private static async Task<DiscArchiveViewModel> PackAsync(DateTime earliest, int maxDiscs)
     {
         var source = NewDir();
@@ -23,6 +23,7 @@ public class DiscArchiveTests
         }
 
         Write(source, "big.bin", new string('z', 1_500_000), Day2);
+        Write(source, "filelist.json", "mine", Day2.AddMinutes(6));
         var (_, vm) = Open<DiscArchiveViewModel>();
         (vm.Config.SourceDir, vm.Config.TargetDir, vm.Config.Filter) = (source, NewDir(), new FileFilterConfig());
         (vm.Config.EarliestTime, vm.Config.MaxDiscCount, vm.Config.PackingType) = (earliest, maxDiscs, PackingType.Copy);
@@ -38,7 +39,8 @@ public class DiscArchiveTests
     public async Task PackThenRebuildGivesSourceBack()
     {
         var packing = await PackAsync(DateTime.MinValue, 10);
-        Assert.Equal("1:f1.bin,f2.bin,f3.bin 2:f4.bin,f5.bin -1:big.bin", Names(packing));
+        Assert.Equal("1:f1.bin,f2.bin,f3.bin 2:f4.bin,f5.bin,filelist.json -1:big.bin", Names(packing));
+        File.Delete(Path.Combine(packing.Config.SourceDir, "d1/f5.bin"));
         await packing.ExecuteCommand.ExecuteAsync(null);
         var discs = Directory.GetDirectories(packing.Config.TargetDir).Order().ToArray();
         Assert.Equal(["1 20240501-20240501", "2 20240502-20240502"], discs.Select(Path.GetFileName));
@@ -47,7 +49,7 @@ public class DiscArchiveTests
         (rebuild.Config.DiscDirs, rebuild.Config.TargetDir) = (string.Join("|", discs), NewDir());
         (rebuild.Config.CheckOnly, rebuild.Config.SkipIfExisted) = (false, false);
         await rebuild.InitializeCommand.ExecuteAsync(null);
-        Assert.Equal(["d0", "d1"], rebuild.FileTree.Select(n => n.Name).Order());
+        Assert.Equal(["d0", "d1", "filelist.json"], rebuild.FileTree.Select(n => n.Name).Order());
         await rebuild.ExecuteCommand.ExecuteAsync(null);
         Assert.Empty(rebuild.RebuildErrors);
         var source = packing.Config.SourceDir;
@@ -72,7 +74,7 @@ public class DiscArchiveTests
     [AvaloniaFact]
     public async Task EarliestTimeAndMaxDiscCountBound()
     {
-        Assert.Equal("1:f4.bin,f5.bin -1:big.bin", Names(await PackAsync(Day2, 10)));
+        Assert.Equal("1:f4.bin,f5.bin,filelist.json -1:big.bin", Names(await PackAsync(Day2, 10)));
         Assert.Equal("1:f1.bin,f2.bin,f3.bin -1:big.bin", Names(await PackAsync(DateTime.MinValue, 1)));
     }
 }

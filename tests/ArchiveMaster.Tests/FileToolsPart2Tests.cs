@@ -79,22 +79,38 @@ public class PhotoSlimmingTests
         Write(source, "clip.mov");
         Write(source, "note.txt");
         Write(dist, "old.jpg");
+        // Stored 400×200, left half red, with an APP1 whose IFD0 holds one entry: Orientation (0x0112, SHORT) = 6.
+        using (var sideways = new SKBitmap(400, 200))
+        {
+            sideways.Erase(SKColors.Blue);
+            using (var canvas = new SKCanvas(sideways))
+            {
+                canvas.DrawRect(0, 0, 200, 200, new SKPaint { Color = SKColors.Red });
+            }
+
+            var jpeg = SKImage.FromBitmap(sideways).Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+            byte[] app1 = [0xFF, 0xE1, 0, 34, .. "Exif\0\0II*\0"u8, 8, 0, 0, 0, 1, 0, 0x12, 1, 3, 0, 1, 0, 0, 0, 6, 0, 0, 0, 0, 0, 0, 0];
+            File.WriteAllBytes(Path.Combine(source, "turned.jpg"), [.. jpeg[..2], .. app1, .. jpeg[2..]]);
+        }
+
         var (_, vm) = Open<PhotoSlimmingPanelViewModel>();
         (vm.Config.SourceDir, vm.Config.DistDir, vm.Config.DeepestLevel, vm.Config.SkipIfExist) = (source, dist, 1, true);
         (vm.Config.MaxLongSize, vm.Config.MaxShortSize, vm.Config.OutputFormat) = (200, 150, "jpg");
-        (vm.Config.CompressExtensions, vm.Config.CopyDirectlyExtensions) = (["png"], ["mov"]);
+        (vm.Config.CompressExtensions, vm.Config.CopyDirectlyExtensions) = (["png", "jpg"], ["mov"]);
         (vm.Config.FileNameTemplate, vm.Config.FolderNameTemplate) = ("{Name}", "{Name}");
         vm.Config.Filter = new FileFilterConfig();
         await vm.InitializeCommand.ExecuteAsync(null);
-        Assert.Equal((2, 1, 1), (vm.CompressFiles.ProcessingFiles.Count, vm.CopyFiles.ProcessingFiles.Count, vm.DeleteFiles.ProcessingFiles.Count));
+        Assert.Equal((3, 1, 1), (vm.CompressFiles.ProcessingFiles.Count, vm.CopyFiles.ProcessingFiles.Count, vm.DeleteFiles.ProcessingFiles.Count));
         await vm.ExecuteCommand.ExecuteAsync(null);
 
-        Assert.Equal(["a/b-c-wide.jpg", "clip.mov", "tall.jpg"], Files(dist));
+        Assert.Equal(["a/b-c-wide.jpg", "clip.mov", "tall.jpg", "turned.jpg"], Files(dist));
         Assert.Empty(vm.ErrorMessages);
         using var wide = SKBitmap.Decode(Path.Combine(dist, "a/b-c-wide.jpg"));
         Assert.Equal((200, 50), (wide.Width, wide.Height));
         using var tall = SKBitmap.Decode(Path.Combine(dist, "tall.jpg"));
         Assert.Equal((150, 200), (tall.Width, tall.Height));
+        using var turned = SKBitmap.Decode(Path.Combine(dist, "turned.jpg"));
+        Assert.Equal((100, 200, true, true), (turned.Width, turned.Height, turned.GetPixel(50, 50).Red > 200, turned.GetPixel(50, 150).Blue > 200));
     }
 
     [Fact]

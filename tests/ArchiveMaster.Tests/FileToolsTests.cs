@@ -214,6 +214,7 @@ public class RepairModifiedTimeTests
         }
 
         Write(dir, "plain.txt");
+        File.WriteAllBytes(Path.Combine(dir, "cut.jpg"), JpegWithExifTime(exif)[..30]);
         var (_, vm) = Open<RepairModifiedTimePanelViewModel>();
         vm.Config.Dir = dir;
         vm.Config.MaxDurationTolerance = TimeSpan.FromSeconds(10);
