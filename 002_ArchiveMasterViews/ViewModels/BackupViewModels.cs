@@ -86,17 +86,17 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
     }
 
     [RelayCommand(CanExecute = nameof(CanMakeBackup))]
-    private Task MakeBackupAsync(SnapshotType type) => RunAsync(token =>
+    private Task MakeBackupAsync(SnapshotType type) => RunAsync((task, token) =>
     {
-        SelectedTask.Status = BackupTaskStatus.BackingUp;
+        task.Status = BackupTaskStatus.BackingUp;
         try
         {
-            Service.MakeBackup(type, token);
-            SelectedTask.Status = BackupTaskStatus.Ready;
+            new BackupService(task).MakeBackup(type, token);
+            task.Status = BackupTaskStatus.Ready;
         }
         catch
         {
-            SelectedTask.Status = BackupTaskStatus.Error;
+            task.Status = BackupTaskStatus.Error;
             throw;
         }
     });
@@ -107,7 +107,7 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
     private bool IsBackingUp() => !CanMakeBackup;
 
     [RelayCommand(CanExecute = nameof(CanMakeBackup))]
-    private Task OrganizeFilesAsync() => RunAsync(_ => Service.OrganizeFiles());
+    private Task OrganizeFilesAsync() => RunAsync((task, _) => new BackupService(task).OrganizeFiles());
 
     [RelayCommand]
     private async Task SaveAsAsync(SimpleFileInfo row)
@@ -156,8 +156,8 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
     partial void OnSelectedFileChanged(BackupFile value) =>
         FileHistory = value == null ? null : Service.GetHistory(value.Entity.RawFileRelativePath);
 
-    /// <summary>Runs a task operation off the UI thread; its failure becomes the task's message and last log.</summary>
-    private async Task RunAsync(Action<CancellationToken> action)
+    /// <summary>Runs an operation of the selected task off the UI thread; its failure becomes the task's message and last log.</summary>
+    private async Task RunAsync(Action<BackupTask, CancellationToken> action)
     {
         var task = SelectedTask;
         string error = null;
@@ -165,7 +165,7 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
         cancellation = new CancellationTokenSource();
         try
         {
-            await Task.Run(() => action(cancellation.Token));
+            await Task.Run(() => action(task, cancellation.Token));
         }
         catch (Exception ex)
         {
@@ -175,7 +175,7 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
         CanMakeBackup = true;
         task.Message = error;
         new BackupService(task).UpdateFigures();
-        OnSelectedTaskChanged(task);
+        OnSelectedTaskChanged(SelectedTask);
         if (error != null)
         {
             LastLog = new BackupLogEntity { Time = DateTime.Now, Type = LogType.Error, Message = error };

@@ -107,7 +107,11 @@ public class BackupTests
     {
         var (vm, task) = NewTask();
         Write(task.SourceDir, "a.txt", "a");
-        await vm.MakeBackupCommand.ExecuteAsync(SnapshotType.Full);
+        var run = vm.MakeBackupCommand.ExecuteAsync(SnapshotType.Full);
+        vm.LoadTasksCommand.Execute(null);
+        await run;
+        Assert.Equal((BackupTaskStatus.Ready, null), (task.Status, task.Message));
+        vm.SelectedTask = task;
         var service = new BackupService(task);
         Assert.Throws<OperationCanceledException>(() => service.MakeBackup(SnapshotType.Full, new CancellationToken(true)));
         service.UpdateFigures();
