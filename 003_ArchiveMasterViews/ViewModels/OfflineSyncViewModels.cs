@@ -64,7 +64,7 @@ public abstract partial class SyncFilesViewModelBase<TService, TConfig> : TwoSte
         DeletedFileCount = Files.Count(f => f.UpdateType == FileUpdateType.Delete);
     }
 
-    protected override void OnReset() => Files = null;
+    protected override void OnReset() => ShowFiles([]);
 }
 
 public partial class Step2ViewModel : SyncFilesViewModelBase<Step2Service, OfflineSyncStep2Config>

@@ -111,5 +111,7 @@ public class OfflineSyncTests
         var link = Directory.GetFiles(step2.Config.PatchDir).Single(f => !f.EndsWith(".json"));
         File.AppendAllText(link, "!");
         Assert.Equal("x!", File.ReadAllText(Path.Combine(local, "far.txt")));
+        step2.ResetCommand.Execute(null);
+        Assert.Equal((0, 0), (step2.ModifiedFileCount, step2.MovedFileCount));
     }
 }
