@@ -165,7 +165,14 @@ public partial class BackupManageCenterPanelViewModel : ObservableObject
         cancellation = new CancellationTokenSource();
         try
         {
-            await Task.Run(() => action(task, cancellation.Token));
+            await Task.Run(() =>
+            {
+                // One operation at a time on a task, as the background backup takes it.
+                lock (task)
+                {
+                    action(task, cancellation.Token);
+                }
+            });
         }
         catch (Exception ex)
         {

@@ -131,7 +131,15 @@ public class BackupTests
         vm.Config.EnableBackgroundBackup = true;
         task.ByWatching = true;
         Open<BackupTasksPanelViewModel>().ViewModel.SaveCommand.Execute(null);
-        Write(task.SourceDir, "new.txt", "n");
+        await vm.OrganizeFilesCommand.ExecuteAsync(null);
+        for (int i = 0; i < 2000; i++)
+        {
+            File.WriteAllBytes(Path.Combine(task.SourceDir, $"{i}.bin"), new byte[16 << 10]);
+        }
+
+        // Organizing while the background backup copies waits for it and keeps its copies.
+        SpinWait.SpinUntil(() => Copies(task).Length > 0, 30000);
+        await vm.OrganizeFilesCommand.ExecuteAsync(null);
         var service = new BackupService(task);
         for (int i = 0; i < 100 && task.ValidSnapshotCount == 0; i++)
         {
@@ -141,6 +149,6 @@ public class BackupTests
 
         vm.Config.EnableBackgroundBackup = false;
         Assert.Equal(1, task.ValidSnapshotCount);
-        Assert.Single(Copies(task));
+        Assert.Equal(2000, Copies(task).Length);
     }
 }
