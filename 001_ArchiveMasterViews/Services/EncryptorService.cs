@@ -124,7 +124,7 @@ public class EncryptorService(EncryptorConfig config) : TwoStepServiceBase<Encry
             }
 
             File.SetLastWriteTime(target, file.Time);
-            if (Config.DeleteSourceFiles)
+            if (Config.DeleteSourceFiles && target != file.Path)
             {
                 File.Delete(file.Path);
             }

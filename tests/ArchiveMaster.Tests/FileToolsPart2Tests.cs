@@ -65,6 +65,13 @@ public class EncryptorTests
         vm.Config.Password = "";
         await vm.InitializeCommand.ExecuteAsync(null);
         Assert.Equal("密码为空", vm.Message);
+
+        // In place: the encrypted file overwrites its source, which is then not deleted.
+        (vm.Config.RawDir, vm.Config.EncryptedDir, vm.Config.Password, vm.IsEncrypting) = (raw, raw, "right", true);
+        (vm.Config.FilenameDuplicationPolicy, vm.Config.DeleteSourceFiles) = (FilenameDuplicationPolicy.Overwrite, true);
+        await vm.InitializeCommand.ExecuteAsync(null);
+        await vm.ExecuteCommand.ExecuteAsync(null);
+        Assert.StartsWith("AMENC1", File.ReadAllText(Path.Combine(raw, "a.txt")));
     }
 }
 
