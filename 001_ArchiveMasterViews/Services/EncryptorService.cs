@@ -100,7 +100,7 @@ public class EncryptorService(EncryptorConfig config) : TwoStepServiceBase<Encry
             }
 
             Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-            var temp = target + ".tmp";
+            var temp = FileHelper.GetUniqueFileName(target + ".tmp");
             try
             {
                 using (var output = File.Create(temp))

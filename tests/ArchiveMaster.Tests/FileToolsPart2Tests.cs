@@ -66,12 +66,14 @@ public class EncryptorTests
         await vm.InitializeCommand.ExecuteAsync(null);
         Assert.Equal("密码为空", vm.Message);
 
-        // In place: the encrypted file overwrites its source, which is then not deleted.
+        // In place: the encrypted file overwrites its source, which is then not deleted; a ".tmp" file is not a temporary one.
+        Write(raw, "a.txt.tmp", "secret too");
         (vm.Config.RawDir, vm.Config.EncryptedDir, vm.Config.Password, vm.IsEncrypting) = (raw, raw, "right", true);
         (vm.Config.FilenameDuplicationPolicy, vm.Config.DeleteSourceFiles) = (FilenameDuplicationPolicy.Overwrite, true);
         await vm.InitializeCommand.ExecuteAsync(null);
         await vm.ExecuteCommand.ExecuteAsync(null);
-        Assert.StartsWith("AMENC1", File.ReadAllText(Path.Combine(raw, "a.txt")));
+        Assert.All(Files(raw), f => Assert.StartsWith("AMENC1", File.ReadAllText(Path.Combine(raw, f))));
+        Assert.Equal(["a.txt", "a.txt.tmp"], Files(raw));
     }
 }
 
