@@ -18,15 +18,13 @@ public class DirStructureCloneService(DirStructureCloneConfig config) : TwoStepS
         Root = new SimpleDirInfo { Path = Config.SourceDir, RelativePath = "" };
         foreach (var entry in new DirectoryInfo(Config.SourceDir).EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
         {
-            var relative = Path.GetRelativePath(Config.SourceDir, entry.FullName);
             if (entry is FileInfo)
             {
                 Root.AddFile(new SimpleFileInfo(entry, Config.SourceDir));
             }
             else
             {
-                var dir = Root.GetOrAddDir(relative);
-                dir.Time = entry.LastWriteTime;
+                Root.GetOrAddDir(Path.GetRelativePath(Config.SourceDir, entry.FullName)).Time = entry.LastWriteTime;
             }
         }
 
